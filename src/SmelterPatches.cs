@@ -15,7 +15,7 @@ namespace MachineMaxInput
 
         private static void Msg(Humanoid user, string text)
         {
-            ((Character)user).Message(MessageHud.MessageType.Center, text, 0, null, false);
+            user.Message(MessageHud.MessageType.Center, text, 0, null, false);
         }
 
         // --- nearby chests ---
